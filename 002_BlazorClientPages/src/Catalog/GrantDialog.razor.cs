@@ -1,0 +1,62 @@
+using MudBlazor;
+
+using System.Net.Http.Json;
+
+using Newtonsoft.Json;
+using System;
+using Microsoft.AspNetCore.Components;
+using System.Net.Http;
+using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
+
+namespace BlazorClient.Pages.Catalog;
+
+    public partial class GrantDialog
+    {
+        [CascadingParameter]
+        private MudDialogInstance MudDialog { get; set;} = default!;
+        /// <summary>
+        /// Shown read-only, and only its id is sent.
+        /// </summary>
+        [Parameter]
+        public ItemDto data { get; set;} = default!;
+        [Parameter]
+        public Guid uid { get; set;} = default!;
+        /// <summary>
+        /// Starts at zero, and the numeric field's Min of 0 stops the user picking a negative
+        /// count.
+        /// </summary>
+        [Parameter]
+        public int quantity { get; set;} = 0!;
+        [Inject]
+        private ISnackbar Snackbar { get; set;} = default!;
+
+        [Inject]
+        private IHttpClientFactory ClientFactory { get; set;} = default!;
+
+        private void Cancel()
+        {
+            MudDialog.Cancel();
+        }
+
+        async Task Submit()
+        {
+            try
+            {              
+                HttpClient client = ClientFactory.CreateClient("frontend2");
+                // The body names the user, the catalog item and the count, and it is posted to the
+                // collection path with no id.
+                GrantItemsDto _data = new GrantItemsDto();
+                _data.userId = uid;
+                _data.CatalogItemId = data.id;
+                _data.quantity = quantity;
+            	HttpResponseMessage response = await client.PostAsJsonAsync<GrantItemsDto>($"http://host.docker.internal:5004/items/", _data);
+
+            }
+            catch (AccessTokenNotAvailableException)
+            {
+            }
+
+            Snackbar.Add("Submit", Severity.Success);
+            MudDialog.Close();
+        }
+    }
