@@ -51,7 +51,8 @@ internal class Program
         builder.Services.AddScoped<CurrentUser>();
         // A named client; pages that call CreateClient() without this name get a client without
         // this base address.
-        builder.Services.AddHttpClient("WebAPI", client => client.BaseAddress = new Uri("http://192.168.3.3"));
+        builder.Services.AddHttpClient("WebAPI", client => client.BaseAddress = new Uri(builder.Configuration["WebApiAddress"]));
+        builder.Services.AddScoped(sp => new HttpClient { BaseAddress = new Uri(builder.HostEnvironment.BaseAddress) });
 
         var host = builder.Build();
         var storageService = host.Services.GetRequiredService<LocalStorageService>();
