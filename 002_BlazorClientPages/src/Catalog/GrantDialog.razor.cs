@@ -40,23 +40,20 @@ namespace BlazorClient.Pages.Catalog;
 
         async Task Submit()
         {
+            GrantItemsDto _data = new GrantItemsDto();
             try
             {              
-                HttpClient client = ClientFactory.CreateClient("frontend2");
-                // The body names the user, the catalog item and the count, and it is posted to the
-                // collection path with no id.
-                GrantItemsDto _data = new GrantItemsDto();
+                // The result names the user, the catalog item and the count; the page posts it as
+                // the grant.
                 _data.userId = uid;
                 _data.CatalogItemId = data.id;
                 _data.quantity = quantity;
-            	HttpResponseMessage response = await client.PostAsJsonAsync<GrantItemsDto>($"http://host.docker.internal:5004/items/", _data);
-
             }
             catch (AccessTokenNotAvailableException)
             {
             }
 
             Snackbar.Add("Submit", Severity.Success);
-            MudDialog.Close();
+            MudDialog.Close(DialogResult.Ok(_data));
         }
     }

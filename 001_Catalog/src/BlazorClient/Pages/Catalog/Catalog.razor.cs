@@ -41,7 +41,7 @@ namespace BlazorClient.Pages.Catalog
     /// <summary>
     /// Dialog for a new item. Its "data" parameter receives the caller's CreateItemDto instance.
     /// </summary>
-    public class AddDialog : ComponentBase
+    public partial class AddDialog : ComponentBase
     {
         [Parameter] public CreateItemDto data { get; set; } = new CreateItemDto();
     }
@@ -126,8 +126,8 @@ namespace BlazorClient.Pages.Catalog
         }
 
         /// <summary>
-        /// Deletes after confirmation. The request has no body; only its method is changed to
-        /// DELETE.
+        /// Deletes after confirmation. The request has no body; its method is changed to DELETE
+        /// and its address names the item.
         /// </summary>
         private async System.Threading.Tasks.Task OpenDelete(ItemDto data)
         {
@@ -140,6 +140,7 @@ namespace BlazorClient.Pages.Catalog
                 var httpClient = httpFactory.CreateClient();
                 var request = await CurrentUser.GetHttpRequestMessage(httpClient);
                 request.Method = HttpMethod.Delete;
+                request.RequestUri = new Uri($"{request.RequestUri}/{data.id}");
                 var httpMessage = await httpClient.SendAsync(request);
                 if (httpMessage.IsSuccessStatusCode)
                 {
@@ -174,6 +175,7 @@ namespace BlazorClient.Pages.Catalog
                 var user = CurrentUser.GetCurrentUser();
                 var httpClient = httpFactory.CreateClient();
                 var request = await CurrentUser.GetHttpRequestMessage(httpClient);
+                request.RequestUri = new Uri("http://host.docker.internal:5004/items");
                 request.Content = JsonContent.Create(new GrantItemsDto() { userId = d.userId, CatalogItemId = d.CatalogItemId, quantity = d.quantity });
                 var httpMessage = await httpClient.SendAsync(request);
                 if (httpMessage.IsSuccessStatusCode)
@@ -188,25 +190,5 @@ namespace BlazorClient.Pages.Catalog
                 }
             }
         }
-    }
-
-    public class DeleteDialog : ComponentBase
-    {
-        [Parameter] public ItemDto data { get; set; }
-    }
-
-    public class EditDialog : ComponentBase
-    {
-        [Parameter] public ItemDto data { get; set; }
-    }
-
-    /// <summary>
-    /// Parameter names uid, data and quantity match the keys passed in OpenGrant.
-    /// </summary>
-    public class GrantDialog : ComponentBase
-    {
-        [Parameter] public Guid uid { get; set; }
-        [Parameter] public ItemDto data { get; set; }
-        [Parameter] public int quantity { get; set; }
     }
 }
