@@ -35,7 +35,7 @@ namespace BlazorClient.Pages.Users
         {
             __builder.OpenElement(0, "h1");
             __builder.OpenComponent<MudIcon>(1);
-            __builder.AddAttribute(2, "Icon", Icons.Filled.Inventory2);
+            __builder.AddAttribute(2, "Icon", Icons.Material.Filled.Inventory2);
             __builder.AddAttribute(3, "Size", Size.Large);
             __builder.CloseComponent();
             __builder.AddContent(4, "  Inventory");
@@ -77,7 +77,7 @@ namespace BlazorClient.Pages.Users
                     RowCell(row, 0, "id", context.CatalogItemId);
                     RowCell(row, 3, "Name", context.name);
                     RowCell(row, 6, "Description", context.description);
-                    RowCell(row, 9, "Price", context.quantity);
+                    RowCell(row, 9, "Quantity", context.quantity);
                     RowCell(row, 12, "Created Date", context.AcquiredDate);
                 }));
                 __builder.CloseComponent();
