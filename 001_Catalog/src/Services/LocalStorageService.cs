@@ -11,5 +11,5 @@ public class LocalStorageService
 
     public LocalStorageService(IJSRuntime js) => _js = js;
 
-    public ValueTask<string?> GetItemAsync(string key) => _js.InvokeAsync<string?>("localStorage.getItem", key);
+    public ValueTask<string> GetItemAsync(string key) => _js.InvokeAsync<string>("localStorage.getItem", key);
 }
