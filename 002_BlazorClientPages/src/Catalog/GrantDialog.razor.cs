@@ -30,28 +30,19 @@ namespace BlazorClient.Pages.Catalog;
         [Inject]
         private ISnackbar Snackbar { get; set;} = default!;
 
-        [Inject]
-        private IHttpClientFactory ClientFactory { get; set;} = default!;
-
         private void Cancel()
         {
             MudDialog.Cancel();
         }
 
-        async Task Submit()
+        void Submit()
         {
+            // The result names the user, the catalog item and the count; the page posts it as
+            // the grant.
             GrantItemsDto _data = new GrantItemsDto();
-            try
-            {              
-                // The result names the user, the catalog item and the count; the page posts it as
-                // the grant.
-                _data.userId = uid;
-                _data.CatalogItemId = data.id;
-                _data.quantity = quantity;
-            }
-            catch (AccessTokenNotAvailableException)
-            {
-            }
+            _data.userId = uid;
+            _data.CatalogItemId = data.id;
+            _data.quantity = quantity;
 
             Snackbar.Add("Submit", Severity.Success);
             MudDialog.Close(DialogResult.Ok(_data));
