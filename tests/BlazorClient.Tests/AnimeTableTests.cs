@@ -22,14 +22,14 @@ public class AnimeTableTests : ClientTest
 
     private string[] Titles() => cut.FindAll("td[data-label=Title]").Select(c => c.TextContent.Trim()).ToArray();
 
-    private void Click(string text) => cut.FindAll("button").First(b => b.TextContent.Trim() == text).Click();
+    private void Click(string text) => cut.FindAll("button").First(b => b.TextContent.Trim() == text).ClickAsync(new()).Wait();
 
     /// <summary>
     /// Sets one input of a filter as a user's pick would, through the input's change callback.
     /// </summary>
     private static Action<IRenderedComponent<App>> Set<TFilter, TInput, T>(Func<TInput, EventCallback<T>> changed, T value, int input = 0)
         where TFilter : class, IComponent where TInput : IComponent =>
-        page => page.InvokeAsync(() => changed(page.FindComponent<TFilter>().FindComponents<TInput>()[input].Instance).InvokeAsync(value));
+        page => page.InvokeAsync(() => changed(page.FindComponent<TFilter>().FindComponents<TInput>()[input].Instance).InvokeAsync(value)).Wait();
 
     [Fact]
     public void Loads_every_data_file_and_shows_all_rows()
@@ -62,7 +62,7 @@ public class AnimeTableTests : ClientTest
             (page =>
             {
                 Set<BooleanComponent, MudSelect<bool?>, bool?>(s => s.ValueChanged, false)(page);
-                Set<EnumFieldsComponent, MudSelect<AnimeStatus?>, AnimeStatus?>(s => s.ValueChanged, AnimeStatus.FinishedAiring, 1)(page);
+                Set<EnumFieldsComponent, MudSelect<AnimeStatus?>, AnimeStatus?>(s => s.ValueChanged, AnimeStatus.FinishedAiring)(page);
                 Set<ScoreRankPopComponent, MudNumericField<double?>, double?>(f => f.ValueChanged, 8.5)(page);
             }, new[] { "Cowboy Bebop", "Frieren: Beyond Journey's End", "Your Name" }),
         };

@@ -18,9 +18,9 @@ public class CatalogTests : ClientTest
         cut.WaitForAssertion(() => Assert.Contains("Potion", cut.Find("tbody").TextContent));
     }
 
-    private void Click(string selector, string text) => cut.FindAll(selector).First(b => b.TextContent.Trim() == text).Click();
+    private void Click(string selector, string text) => cut.WaitForAssertion(() => cut.FindAll(selector).First(b => b.TextContent.Trim() == text).Click());
 
-    private void Fill(int input, string value) => cut.FindAll(".mud-dialog input")[input].Change(value);
+    private void Fill(int input, string value) => cut.WaitForAssertion(() => cut.FindAll(".mud-dialog input")[input].Change(value));
 
     private void AssertDone(string message, params string[] sent)
     {

@@ -29,10 +29,9 @@ public class UsersTests : ClientTest
         var cut = RenderAt("/users");
         cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Contains("Edit")).Click());
 
-        var inputs = cut.FindAll(".mud-dialog input");
-        inputs[0].Change("new@example.com");
+        cut.WaitForAssertion(() => cut.FindAll(".mud-dialog input")[0].Change("new@example.com"));
         cut.FindAll(".mud-dialog input")[1].Change("777");
-        cut.FindAll(".mud-dialog button").First(b => b.TextContent == "Save").Click();
+        cut.WaitForAssertion(() => cut.FindAll(".mud-dialog button").First(b => b.TextContent == "Save").Click());
 
         cut.WaitForAssertion(() => Assert.Equal(3, Http.Sent.Count));
         Assert.Equal($"PUT {UsersUrl}/{UserId} {{\"email\":\"new@example.com\",\"gil\":777}}", Http.Sent[1]);
@@ -45,7 +44,7 @@ public class UsersTests : ClientTest
         var cut = RenderAt("/users");
         cut.WaitForAssertion(() => cut.FindAll("button").Where(b => b.TextContent.Contains("Delete")).Last().Click());
 
-        cut.FindAll(".mud-dialog button").First(b => b.TextContent == "Ok").Click();
+        cut.WaitForAssertion(() => cut.FindAll(".mud-dialog button").First(b => b.TextContent == "Ok").Click());
 
         cut.WaitForAssertion(() => Assert.Equal(3, Http.Sent.Count));
         Assert.Equal($"DELETE {UsersUrl}/{OtherId}", Http.Sent[1]);
