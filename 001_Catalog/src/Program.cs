@@ -53,6 +53,10 @@ internal class Program
         // this base address.
         builder.Services.AddHttpClient("WebAPI", client => client.BaseAddress = new Uri(builder.Configuration["WebApiAddress"]));
         builder.Services.AddScoped(sp => new HttpClient { BaseAddress = new Uri(builder.HostEnvironment.BaseAddress) });
+        // The settings are fetched after Build, so they are registered here and handed out once
+        // the fetch below has stored them.
+        AppOptions appOpts = null;
+        builder.Services.AddSingleton(sp => appOpts);
 
         var host = builder.Build();
         var storageService = host.Services.GetRequiredService<LocalStorageService>();
@@ -60,9 +64,7 @@ internal class Program
         var client = httpClient.CreateClient("WebAPI");
         // Settings are fetched before the app starts. If the request fails, startup stops with the
         // exception.
-        var appOpts = await client.GetFromJsonAsync<AppOptions>("/api/tx/appset");
-        var services = builder.Services;
-        services.AddSingleton(appOpts);
+        appOpts = await client.GetFromJsonAsync<AppOptions>("/api/tx/appset");
         await host.RunAsync();
     }
 }
