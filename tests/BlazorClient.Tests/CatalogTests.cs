@@ -1,3 +1,4 @@
+using System.Net;
 using Bunit;
 using Xunit;
 
@@ -75,6 +76,20 @@ public class CatalogTests : ClientTest
 
         AssertDone("授予成功",
             $"POST http://host.docker.internal:5004/items {{\"userId\":\"3486917f-14ba-49db-a9a4-28989c2d9426\",\"catalogItemId\":\"{ItemId}\",\"quantity\":3}}");
+    }
+
+    [Theory]
+    [InlineData("Edit", "Add", "Submit failed")]
+    [InlineData("Delete", "Ok", "Delete failed")]
+    public void A_dialog_whose_request_fails_says_so_and_stays_open(string row, string button, string message)
+    {
+        Http.Status = HttpStatusCode.InternalServerError;
+        Click("tbody button", row);
+        Click(".mud-dialog button", button);
+
+        cut.WaitForAssertion(() => Assert.Contains(message, cut.Markup));
+        Assert.Equal(2, Http.Sent.Count);
+        Assert.Single(cut.FindAll(".mud-dialog"));
     }
 
     [Fact]

@@ -63,13 +63,14 @@ public abstract class ClientTest : IAsyncLifetime
 
 /// <summary>
 /// Records each request and answers a GET from <see cref="Answers"/> (404 when it has none);
-/// any other method succeeds.
+/// any other method gets <see cref="Status"/>.
 /// </summary>
 public class RecordingHandler : HttpMessageHandler
 {
     public readonly List<string> Sent = new();
     public readonly List<string?> Authorizations = new();
     public readonly Dictionary<string, string> Answers = new();
+    public HttpStatusCode Status = HttpStatusCode.OK;
 
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
     {
@@ -80,7 +81,7 @@ public class RecordingHandler : HttpMessageHandler
             Authorizations.Add(request.Headers.Authorization?.ToString());
         }
         if (request.Method != HttpMethod.Get)
-            return new HttpResponseMessage(HttpStatusCode.OK);
+            return new HttpResponseMessage(Status);
         return Answers.TryGetValue(request.RequestUri!.ToString(), out var json)
             ? new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(json, Encoding.UTF8, "application/json") }
             : new HttpResponseMessage(HttpStatusCode.NotFound);

@@ -1,3 +1,4 @@
+using System.Net;
 using Bunit;
 using Xunit;
 
@@ -49,6 +50,20 @@ public class UsersTests : ClientTest
         cut.WaitForAssertion(() => Assert.Equal(3, Http.Sent.Count));
         Assert.Equal($"DELETE {UsersUrl}/{OtherId}", Http.Sent[1]);
         Assert.Equal("GET " + UsersUrl, Http.Sent[2]);
+    }
+
+    [Fact]
+    public void A_failed_delete_says_so_and_keeps_the_dialog_open()
+    {
+        Http.Status = HttpStatusCode.InternalServerError;
+        var cut = RenderAt("/users");
+        cut.WaitForAssertion(() => cut.FindAll("button").Where(b => b.TextContent.Contains("Delete")).Last().Click());
+
+        cut.WaitForAssertion(() => cut.FindAll(".mud-dialog button").First(b => b.TextContent == "Ok").Click());
+
+        cut.WaitForAssertion(() => Assert.Contains("Delete failed", cut.Markup));
+        Assert.Equal(2, Http.Sent.Count);
+        Assert.Single(cut.FindAll(".mud-dialog"));
     }
 
     [Fact]

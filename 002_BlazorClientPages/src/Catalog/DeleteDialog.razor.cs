@@ -58,12 +58,21 @@ namespace BlazorClient.Pages.Catalog
             try
             {
                 HttpClient client = ClientFactory.CreateClient("frontend2");
-                // The item id is appended to the path as it stands. The response status is not
-                // inspected.
+                // The item id is appended to the path as it stands. An error status is reported
+                // and leaves the dialog open.
                 var response = await client.DeleteAsync("http://host.docker.internal:5000/items/" + data.id);
+                if (!response.IsSuccessStatusCode)
+                {
+                    Snackbar.Add("Delete failed", Severity.Error);
+                    return;
+                }
             }
-            catch (AccessTokenNotAvailableException) { }
-            // The snackbar and the dialog close run whatever the request returned.
+            catch (AccessTokenNotAvailableException exception)
+            {
+                exception.Redirect();
+                return;
+            }
+            // The snackbar and the dialog close run only once the request has succeeded.
             Snackbar.Add("Deleted", Severity.Success);
 
             MudDialog.Close();

@@ -46,9 +46,17 @@ namespace BlazorClient.Pages.Catalog;
                 _data.description = data.description;
                 HttpClient client = ClientFactory.CreateClient("frontend2");
                 HttpResponseMessage response = await client.PutAsJsonAsync<UpdateItemDto>($"http://host.docker.internal:5000/items/{data.id}", _data);
+                // An error status is reported and leaves the dialog open.
+                if (!response.IsSuccessStatusCode)
+                {
+                    Snackbar.Add("Submit failed", Severity.Error);
+                    return;
+                }
             }
-            catch (AccessTokenNotAvailableException)
+            catch (AccessTokenNotAvailableException exception)
             {
+                exception.Redirect();
+                return;
             }
 
             Snackbar.Add("Submit", Severity.Success);

@@ -56,9 +56,9 @@ namespace BlazorClient.Pages.Users
         void Cancel() => MudDialog.Cancel();
 
         /// <summary>
-        /// The success message and the close happen after the try block, so they run whether or not
-        /// the request succeeded; the response status is not checked and a missing token is caught
-        /// and ignored.
+        /// The success message and the close happen after the try block, so they run only once the
+        /// request has succeeded; an error status is reported and leaves the dialog open, and a
+        /// missing token redirects to sign-in.
         /// </summary>
         private async Task Submit()
         {
@@ -67,14 +67,19 @@ namespace BlazorClient.Pages.Users
                 var client = ClientFactory.CreateClient("frontend2");
                 //httpclient has a delete async method
                 var result = await client.DeleteAsync($"http://host.docker.internal:5002/users/" + id.ToString());
+                if (!result.IsSuccessStatusCode)
+                {
+                    Snackbar.Add("Delete failed", Severity.Error);
+                    return;
+                }
 
             }
             catch (AccessTokenNotAvailableException exception)
             {
-
+                exception.Redirect();
+                return;
             }
 
-            // Shown even when the DELETE returned an error status.
             Snackbar.Add("Deleted", Severity.Success);
 
             // Closing with no result lets the caller tell this apart from Cancel.
