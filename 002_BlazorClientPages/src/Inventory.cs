@@ -119,9 +119,10 @@ namespace BlazorClient.Pages
 
                 var user = authState.User;
 
-                // FirstOrDefault returns null when the user has no "sub" claim, so .Value then
-                // throws a NullReferenceException instead of sending a request.
-                _items = await client.GetFromJsonAsync<ItemDto[]>($"http://host.docker.internal:5004/items?userId=" + user.Claims.Where(c => c.Type == "sub").FirstOrDefault().Value.ToString());
+                // FirstOrDefault returns null when the user has no "sub" claim, such as one not
+                // signed in; that user names no inventory, so no request is sent and none is listed.
+                var sub = user.Claims.Where(c => c.Type == "sub").FirstOrDefault();
+                _items = sub == null ? new ItemDto[0] : await client.GetFromJsonAsync<ItemDto[]>($"http://host.docker.internal:5004/items?userId=" + sub.Value.ToString());
             }
             catch (AccessTokenNotAvailableException exception)
             {

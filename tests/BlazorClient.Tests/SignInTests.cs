@@ -22,6 +22,16 @@ public class SignInTests : ClientTest
     }
 
     [Fact]
+    public void Inventory_without_a_signed_in_user_lists_nothing_and_sends_nothing()
+    {
+        var cut = RenderAt("/inventory");
+
+        cut.WaitForAssertion(() => Assert.DoesNotContain("Loading...", cut.Markup));
+        Assert.Empty(cut.FindAll("tbody tr td[data-label]"));
+        Assert.Empty(Http.Sent);
+    }
+
+    [Fact]
     public async Task Provider_makes_the_user_from_the_token_and_anonymous_without_one()
     {
         var provider = Context.Services.GetRequiredService<AuthenticationStateProvider>();
