@@ -52,16 +52,18 @@ public class UsersTests : ClientTest
         Assert.Equal("GET " + UsersUrl, Http.Sent[2]);
     }
 
-    [Fact]
-    public void A_failed_delete_says_so_and_keeps_the_dialog_open()
+    [Theory]
+    [InlineData("Edit", "Save", "Save failed")]
+    [InlineData("Delete", "Ok", "Delete failed")]
+    public void A_dialog_whose_request_fails_says_so_and_stays_open(string row, string button, string message)
     {
         Http.Status = HttpStatusCode.InternalServerError;
         var cut = RenderAt("/users");
-        cut.WaitForAssertion(() => cut.FindAll("button").Where(b => b.TextContent.Contains("Delete")).Last().Click());
+        cut.WaitForAssertion(() => cut.FindAll("button").Where(b => b.TextContent.Contains(row)).Last().Click());
 
-        cut.WaitForAssertion(() => cut.FindAll(".mud-dialog button").First(b => b.TextContent == "Ok").Click());
+        cut.WaitForAssertion(() => cut.FindAll(".mud-dialog button").First(b => b.TextContent == button).Click());
 
-        cut.WaitForAssertion(() => Assert.Contains("Delete failed", cut.Markup));
+        cut.WaitForAssertion(() => Assert.Contains(message, cut.Markup));
         Assert.Equal(2, Http.Sent.Count);
         Assert.Single(cut.FindAll(".mud-dialog"));
     }

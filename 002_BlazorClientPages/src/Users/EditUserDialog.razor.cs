@@ -67,10 +67,17 @@ namespace BlazorClient.Pages.Users
             try
             {
                 var client = ClientFactory.CreateClient("frontend2");
-                await client.PutAsJsonAsync("http://host.docker.internal:5002/users/" + id.ToString(), new { email = Email, gil = Gil });
+                var result = await client.PutAsJsonAsync("http://host.docker.internal:5002/users/" + id.ToString(), new { email = Email, gil = Gil });
+                if (!result.IsSuccessStatusCode)
+                {
+                    Snackbar.Add("Save failed", Severity.Error);
+                    return;
+                }
             }
-            catch (AccessTokenNotAvailableException)
+            catch (AccessTokenNotAvailableException exception)
             {
+                exception.Redirect();
+                return;
             }
 
             Snackbar.Add("Saved", Severity.Success);
