@@ -20,8 +20,6 @@ namespace BlazorClient.Pages
     [Route("/inventory")]
     public class Inventory : ComponentBase
     {
-        private const string InventoryIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M20 2H4c-1 0-2 .9-2 2v3.01c0 .72.43 1.34 1 1.69V20c0 1.1 1.1 2 2 2h14c.9 0 2-.9 2-2V8.7c.57-.35 1-.97 1-1.69V4c0-1.1-1-2-2-2zm-5 12H9v-2h6v2zm5-7H4V4l16-.02V7z\"/>";
-
         //Store all the items in whatever table and store the data here in
         //-an array
         [Inject] private AuthenticationStateProvider AuthenticationStateProvider { get; set; }
@@ -36,7 +34,7 @@ namespace BlazorClient.Pages
         {
             builder.OpenElement(0, "h1");
             builder.OpenComponent<MudIcon>(1);
-            builder.AddAttribute(2, "Icon", InventoryIcon);
+            builder.AddAttribute(2, "Icon", Icons.Material.Filled.Inventory);
             builder.AddAttribute(3, "Size", Size.Large);
             builder.CloseComponent();
             builder.AddContent(4, "Inventory");

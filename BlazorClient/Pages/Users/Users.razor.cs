@@ -11,15 +11,6 @@ namespace BlazorClient.Pages.Users
     public class Users : ComponentBase
     {
         /// <summary>
-        /// SVG path markup passed straight to MudIcon and the buttons' StartIcon; these strings are
-        /// inner SVG content, not image URLs.
-        /// </summary>
-        private const string PersonIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12 12c2.21 0 4-1.79 4-4s-1.79-4-4-4-4 1.79-4 4 1.79 4 4 4zm0 2c-2.67 0-8 1.34-8 4v2h16v-2c0-2.66-5.33-4-8-4z\"/>";
-        private const string InventoryIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M20 2H4c-1 0-2 .9-2 2v3.01c0 .72.43 1.34 1 1.69V20c0 1.1 1.1 2 2 2h14c.9 0 2-.9 2-2V8.7c.57-.35 1-.97 1-1.69V4c0-1.1-1-2-2-2zm-5 12H9v-2h6v2zm5-7H4V4l16-.02V7z\"/>";
-        private const string EditIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M3 17.25V21h3.75L17.81 9.94l-3.75-3.75L3 17.25zM20.71 7.04c.39-.39.39-1.02 0-1.41l-2.34-2.34c-.39-.39-1.02-.39-1.41 0l-1.83 1.83 3.75 3.75 1.83-1.83z\"/>";
-        private const string DeleteIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M6 19c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V7H6v12zM19 4h-3.5l-1-1h-5l-1 1H5v2h14V4z\"/>";
-
-        /// <summary>
         /// Null means the first fetch has not finished; an empty list means the server returned no
         /// users. The render tree tells the two apart.
         /// </summary>
@@ -39,7 +30,7 @@ namespace BlazorClient.Pages.Users
         {
             builder.OpenElement(0, "h3");
             builder.OpenComponent<MudIcon>(1);
-            builder.AddAttribute(2, "Icon", PersonIcon);
+            builder.AddAttribute(2, "Icon", Icons.Material.Filled.Person);
             builder.AddAttribute(3, "Size", Size.Large);
             builder.CloseComponent();
             builder.AddContent(4, " Users");
@@ -93,13 +84,13 @@ namespace BlazorClient.Pages.Users
             AddCell(builder, "Gill", content => content.AddContent(0, context.Gil));
             // Passes an empty href, which is non-null, so MudButton also receives an Href
             // attribute alongside the click handler.
-            AddCell(builder, "Inventory", content => AddButton(content, Color.Primary, InventoryIcon, "Show",
+            AddCell(builder, "Inventory", content => AddButton(content, Color.Primary, Icons.Material.Filled.Inventory, "Show",
                 EventCallback.Factory.Create<MouseEventArgs>(this, () => _nav.NavigateTo($"/inventory/{context.Id}")), ""));
             AddCell(builder, "Action", content =>
             {
-                AddButton(content, Color.Primary, EditIcon, "Edit",
+                AddButton(content, Color.Primary, Icons.Material.Filled.Edit, "Edit",
                     EventCallback.Factory.Create<MouseEventArgs>(this, () => EditAsync(context.Email, context.Id, context.Gil)));
-                AddButton(content, Color.Secondary, DeleteIcon, "Delete",
+                AddButton(content, Color.Secondary, Icons.Material.Filled.Delete, "Delete",
                     EventCallback.Factory.Create<MouseEventArgs>(this, () => DeleteUser(context.Email, context.Id)));
             });
         };
