@@ -60,8 +60,8 @@ internal class Program
 
         var host = builder.Build();
         var storageService = host.Services.GetRequiredService<LocalStorageService>();
-        var httpClient = host.Services.GetRequiredService<IHttpClientFactory>();
-        var client = httpClient.CreateClient("WebAPI");
+        var httpClientFactory = host.Services.GetRequiredService<IHttpClientFactory>();
+        var client = httpClientFactory.CreateClient("WebAPI");
         // Settings are fetched before the app starts. If the request fails, startup stops with the
         // exception.
         appOpts = await client.GetFromJsonAsync<AppOptions>("/api/tx/appset");

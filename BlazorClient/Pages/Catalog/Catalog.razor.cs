@@ -171,12 +171,12 @@ namespace BlazorClient.Pages.Catalog
             {
                 // The dialog must return a GrantItemsDto as its result data; any other type makes
                 // this cast throw.
-                var d = (GrantItemsDto)result.Data;
+                var grant = (GrantItemsDto)result.Data;
                 var user = CurrentUser.GetCurrentUser();
                 var httpClient = httpFactory.CreateClient();
                 var request = await CurrentUser.GetHttpRequestMessage(httpClient);
                 request.RequestUri = new Uri("http://host.docker.internal:5004/items");
-                request.Content = JsonContent.Create(new GrantItemsDto() { userId = d.userId, CatalogItemId = d.CatalogItemId, quantity = d.quantity });
+                request.Content = JsonContent.Create(new GrantItemsDto() { userId = grant.userId, CatalogItemId = grant.CatalogItemId, quantity = grant.quantity });
                 var httpMessage = await httpClient.SendAsync(request);
                 if (httpMessage.IsSuccessStatusCode)
                 {

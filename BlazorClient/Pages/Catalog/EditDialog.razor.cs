@@ -40,12 +40,12 @@ namespace BlazorClient.Pages.Catalog;
             {
                 // Only the three editable fields go in the body. The item id travels in the URL
                 // path instead.
-                UpdateItemDto _data = new UpdateItemDto();
-                _data.name = data.name;
-                _data.price = data.price;
-                _data.description = data.description;
+                UpdateItemDto update = new UpdateItemDto();
+                update.name = data.name;
+                update.price = data.price;
+                update.description = data.description;
                 HttpClient client = ClientFactory.CreateClient("frontend2");
-                HttpResponseMessage response = await client.PutAsJsonAsync<UpdateItemDto>($"http://host.docker.internal:5000/items/{data.id}", _data);
+                HttpResponseMessage response = await client.PutAsJsonAsync<UpdateItemDto>($"http://host.docker.internal:5000/items/{data.id}", update);
                 // An error status is reported and leaves the dialog open.
                 if (!response.IsSuccessStatusCode)
                 {

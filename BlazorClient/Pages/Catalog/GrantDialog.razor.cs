@@ -39,12 +39,12 @@ namespace BlazorClient.Pages.Catalog;
         {
             // The result names the user, the catalog item and the count; the page posts it as
             // the grant.
-            GrantItemsDto _data = new GrantItemsDto();
-            _data.userId = uid;
-            _data.CatalogItemId = data.id;
-            _data.quantity = quantity;
+            GrantItemsDto grant = new GrantItemsDto();
+            grant.userId = uid;
+            grant.CatalogItemId = data.id;
+            grant.quantity = quantity;
 
             Snackbar.Add("Submit", Severity.Success);
-            MudDialog.Close(DialogResult.Ok(_data));
+            MudDialog.Close(DialogResult.Ok(grant));
         }
     }

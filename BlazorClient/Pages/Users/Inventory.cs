@@ -31,38 +31,38 @@ namespace BlazorClient.Pages.Users
 
         IEnumerable<Claim> claims = Enumerable.Empty<Claim>();
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.OpenElement(0, "h1");
-            __builder.OpenComponent<MudIcon>(1);
-            __builder.AddAttribute(2, "Icon", Icons.Material.Filled.Inventory2);
-            __builder.AddAttribute(3, "Size", Size.Large);
-            __builder.CloseComponent();
-            __builder.AddContent(4, "  Inventory");
-            __builder.CloseElement();
-            __builder.AddMarkupContent(5, "\r\n");
-            __builder.OpenElement(6, "h2");
-            __builder.AddContent(7, Email);
-            __builder.CloseElement();
+            builder.OpenElement(0, "h1");
+            builder.OpenComponent<MudIcon>(1);
+            builder.AddAttribute(2, "Icon", Icons.Material.Filled.Inventory2);
+            builder.AddAttribute(3, "Size", Size.Large);
+            builder.CloseComponent();
+            builder.AddContent(4, "  Inventory");
+            builder.CloseElement();
+            builder.AddMarkupContent(5, "\r\n");
+            builder.OpenElement(6, "h2");
+            builder.AddContent(7, Email);
+            builder.CloseElement();
 
             // A null _items means the fetch has not finished, so the page shows a loading notice.
             // An empty array still renders the table, with no rows.
             if (_items == null)
             {
-                __builder.AddMarkupContent(8, "<p>Loading...</p>");
+                builder.AddMarkupContent(8, "<p>Loading...</p>");
             }
             else
             {
-                __builder.OpenComponent<MudTable<ItemDto>>(9);
-                __builder.AddAttribute(10, "Items", (IEnumerable<ItemDto>)_items);
-                __builder.AddAttribute(11, "Hover", true);
-                __builder.AddAttribute(12, "Striped", true);
+                builder.OpenComponent<MudTable<ItemDto>>(9);
+                builder.AddAttribute(10, "Items", (IEnumerable<ItemDto>)_items);
+                builder.AddAttribute(11, "Hover", true);
+                builder.AddAttribute(12, "Striped", true);
                 // Below the Sm breakpoint the table stacks its cells, and each cell shows its
                 // DataLabel in place of a column header.
-                __builder.AddAttribute(13, "Breakpoint", Breakpoint.Sm);
-                __builder.AddAttribute(14, "Elevation", 0);
-                __builder.AddAttribute(15, "Color", Color.Surface);
-                __builder.AddAttribute(16, "HeaderContent", (RenderFragment)(header =>
+                builder.AddAttribute(13, "Breakpoint", Breakpoint.Sm);
+                builder.AddAttribute(14, "Elevation", 0);
+                builder.AddAttribute(15, "Color", Color.Surface);
+                builder.AddAttribute(16, "HeaderContent", (RenderFragment)(header =>
                 {
                     // Header sequences go 0, 2, 4, 6, 8 because HeaderCell uses two numbers per
                     // call.
@@ -72,7 +72,7 @@ namespace BlazorClient.Pages.Users
                     HeaderCell(header, 6, "Quantity");
                     HeaderCell(header, 8, "Created Date");
                 }));
-                __builder.AddAttribute(17, "RowTemplate", (RenderFragment<ItemDto>)(context => row =>
+                builder.AddAttribute(17, "RowTemplate", (RenderFragment<ItemDto>)(context => row =>
                 {
                     RowCell(row, 0, "id", context.CatalogItemId);
                     RowCell(row, 3, "Name", context.name);
@@ -80,7 +80,7 @@ namespace BlazorClient.Pages.Users
                     RowCell(row, 9, "Quantity", context.quantity);
                     RowCell(row, 12, "Created Date", context.AcquiredDate);
                 }));
-                __builder.CloseComponent();
+                builder.CloseComponent();
             }
         }
 
@@ -122,10 +122,10 @@ namespace BlazorClient.Pages.Users
                 // Items are fetched before the e-mail. If the items call fails, Email stays null
                 // and the h2 renders empty.
                 _items = await client.GetFromJsonAsync<ItemDto[]>("http://host.docker.internal:5004/items?userId=" + id);
-                var data2 = await client.GetStringAsync("http://host.docker.internal:5002/users/" + id);
+                var json = await client.GetStringAsync("http://host.docker.internal:5002/users/" + id);
                 // The JSON is read through dynamic, so a missing "email" property gives null
                 // rather than an error when assigned to Email.
-                dynamic data = JObject.Parse(data2);
+                dynamic data = JObject.Parse(json);
 
                 Email = data.email;
                 Console.WriteLine(data.email);
