@@ -16,7 +16,7 @@ using Microsoft.AspNetCore.Authorization;
 
 internal class Program
 {
-    public static async System.Threading.Tasks.Task Main(string[] args)
+    public static async Task Main(string[] args)
     {
         // Services must be registered before Build; registrations made afterwards are not visible
         // to the built host.
@@ -24,10 +24,10 @@ internal class Program
         builder.RootComponents.Add<App>("#app");
         builder.RootComponents.Add<HeadOutlet>("head::after");
 
-        builder.Services.AddScoped<BlazorClient.ApiAuthenticationStateProvider>();
+        builder.Services.AddScoped<ApiAuthenticationStateProvider>();
         // The concrete provider is registered separately as well, so it can also be injected as
         // its own type.
-        builder.Services.AddScoped<AuthenticationStateProvider, BlazorClient.ApiAuthenticationStateProvider>();
+        builder.Services.AddScoped<AuthenticationStateProvider, ApiAuthenticationStateProvider>();
         builder.Services.AddMudServices(config =>
         {
             config.SnackbarConfiguration.PositionClass = Defaults.Classes.Position.BottomLeft;
@@ -42,7 +42,7 @@ internal class Program
             config.SnackbarConfiguration.VisibleStateDuration = 800;
             config.SnackbarConfiguration.HideTransitionDuration = 500;
             config.SnackbarConfiguration.ShowTransitionDuration = 500;
-            config.SnackbarConfiguration.SnackbarVariant = MudBlazor.Variant.Filled;
+            config.SnackbarConfiguration.SnackbarVariant = Variant.Filled;
         });
 
         builder.Services.AddOptions();

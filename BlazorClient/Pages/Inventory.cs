@@ -120,7 +120,7 @@ namespace BlazorClient.Pages
                 // FirstOrDefault returns null when the user has no "sub" claim, such as one not
                 // signed in; that user names no inventory, so no request is sent and none is listed.
                 var sub = user.Claims.Where(c => c.Type == "sub").FirstOrDefault();
-                _items = sub == null ? new ItemDto[0] : await client.GetFromJsonAsync<ItemDto[]>($"http://host.docker.internal:5004/items?userId=" + sub.Value.ToString());
+                _items = sub == null ? new ItemDto[0] : await client.GetFromJsonAsync<ItemDto[]>("http://host.docker.internal:5004/items?userId=" + sub.Value);
             }
             catch (AccessTokenNotAvailableException exception)
             {

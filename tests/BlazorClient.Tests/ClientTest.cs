@@ -53,7 +53,7 @@ public abstract class ClientTest : IAsyncLifetime
     protected void SignIn(string payloadJson)
     {
         var payload = Convert.ToBase64String(Encoding.UTF8.GetBytes(payloadJson)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-        Context.JSInterop.Setup<string?>("localStorage.getItem", ApiAuthenticationStateProvider.TokenKey).SetResult($"eyJhbGciOiJub25lIn0.{payload}.");
+        Context.JSInterop.Setup<string>("localStorage.getItem", ApiAuthenticationStateProvider.TokenKey).SetResult($"eyJhbGciOiJub25lIn0.{payload}.");
     }
 
     public Task InitializeAsync() => Task.CompletedTask;
@@ -68,7 +68,7 @@ public abstract class ClientTest : IAsyncLifetime
 public class RecordingHandler : HttpMessageHandler
 {
     public readonly List<string> Sent = new();
-    public readonly List<string?> Authorizations = new();
+    public readonly List<string> Authorizations = new();
     public readonly Dictionary<string, string> Answers = new();
     public HttpStatusCode Status = HttpStatusCode.OK;
 

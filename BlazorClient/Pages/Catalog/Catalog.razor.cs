@@ -52,7 +52,7 @@ namespace BlazorClient.Pages.Catalog
         /// <summary>
         /// Loads the list once, when the page is first initialised.
         /// </summary>
-        protected override async System.Threading.Tasks.Task OnInitializedAsync()
+        protected override async Task OnInitializedAsync()
         {
             await GetItems();
         }
@@ -61,7 +61,7 @@ namespace BlazorClient.Pages.Catalog
         /// Opens the add dialog. If it is confirmed, posts the entered item and reloads the list on
         /// success.
         /// </summary>
-        private async System.Threading.Tasks.Task Add()
+        private async Task Add()
         {
             // The same instance is handed to the dialog, so whatever the dialog writes into it is
             // read back below once it closes.
@@ -75,14 +75,13 @@ namespace BlazorClient.Pages.Catalog
             // A cancelled dialog sends nothing and leaves the list as it was.
             if (!result.Canceled)
             {
-                var user = CurrentUser.GetCurrentUser();
                 var httpClient = httpFactory.CreateClient();
                 var request = await CurrentUser.GetHttpRequestMessage(httpClient);
                 request.Content = JsonContent.Create(new ItemDto() { name = data.name, description = data.description, price = data.price });
                 var httpMessage = await httpClient.SendAsync(request);
                 if (httpMessage.IsSuccessStatusCode)
                 {
-                    Snackbar.Add("添加成功", MudBlazor.Severity.Success);
+                    Snackbar.Add("添加成功", Severity.Success);
                     // The list is re-fetched from the server rather than patched locally, so it
                     // shows what the server stored.
                     await GetItems();
@@ -90,7 +89,7 @@ namespace BlazorClient.Pages.Catalog
                 }
                 else
                 {
-                    Snackbar.Add("添加失败", MudBlazor.Severity.Error);
+                    Snackbar.Add("添加失败", Severity.Error);
                 }
             }
         }
@@ -99,7 +98,7 @@ namespace BlazorClient.Pages.Catalog
         /// Edits the given row's item in place through the dialog, then sends its id together with
         /// the new fields.
         /// </summary>
-        private async System.Threading.Tasks.Task OpenEdit(ItemDto data)
+        private async Task OpenEdit(ItemDto data)
         {
             DialogParameters parameters = new DialogParameters();
             parameters.Add("data", data);
@@ -114,13 +113,13 @@ namespace BlazorClient.Pages.Catalog
                 var httpMessage = await httpClient.SendAsync(request);
                 if (httpMessage.IsSuccessStatusCode)
                 {
-                    Snackbar.Add("修改成功", MudBlazor.Severity.Success);
+                    Snackbar.Add("修改成功", Severity.Success);
                     await GetItems();
                     StateHasChanged();
                 }
                 else
                 {
-                    Snackbar.Add("修改失败", MudBlazor.Severity.Error);
+                    Snackbar.Add("修改失败", Severity.Error);
                 }
             }
         }
@@ -129,7 +128,7 @@ namespace BlazorClient.Pages.Catalog
         /// Deletes after confirmation. The request has no body; its method is changed to DELETE
         /// and its address names the item.
         /// </summary>
-        private async System.Threading.Tasks.Task OpenDelete(ItemDto data)
+        private async Task OpenDelete(ItemDto data)
         {
             DialogParameters parameters = new DialogParameters();
             parameters.Add("data", data);
@@ -144,13 +143,13 @@ namespace BlazorClient.Pages.Catalog
                 var httpMessage = await httpClient.SendAsync(request);
                 if (httpMessage.IsSuccessStatusCode)
                 {
-                    Snackbar.Add("删除成功", MudBlazor.Severity.Success);
+                    Snackbar.Add("删除成功", Severity.Success);
                     await GetItems();
                     StateHasChanged();
                 }
                 else
                 {
-                    Snackbar.Add("删除失败", MudBlazor.Severity.Error);
+                    Snackbar.Add("删除失败", Severity.Error);
                 }
             }
         }
@@ -159,7 +158,7 @@ namespace BlazorClient.Pages.Catalog
         /// Opens the grant dialog with an empty user id and a starting quantity of 1. The grant
         /// itself is built from the dialog's result, not from these parameters.
         /// </summary>
-        private async System.Threading.Tasks.Task OpenGrant(ItemDto data)
+        private async Task OpenGrant(ItemDto data)
         {
             DialogParameters parameters = new DialogParameters();
             parameters.Add("uid", default(Guid));
@@ -172,7 +171,6 @@ namespace BlazorClient.Pages.Catalog
                 // The dialog must return a GrantItemsDto as its result data; any other type makes
                 // this cast throw.
                 var grant = (GrantItemsDto)result.Data;
-                var user = CurrentUser.GetCurrentUser();
                 var httpClient = httpFactory.CreateClient();
                 var request = await CurrentUser.GetHttpRequestMessage(httpClient);
                 request.RequestUri = new Uri("http://host.docker.internal:5004/items");
@@ -180,13 +178,13 @@ namespace BlazorClient.Pages.Catalog
                 var httpMessage = await httpClient.SendAsync(request);
                 if (httpMessage.IsSuccessStatusCode)
                 {
-                    Snackbar.Add("授予成功", MudBlazor.Severity.Success);
+                    Snackbar.Add("授予成功", Severity.Success);
                     // The list is not reloaded because a grant does not change the catalog.
                     StateHasChanged();
                 }
                 else
                 {
-                    Snackbar.Add("授予失败", MudBlazor.Severity.Error);
+                    Snackbar.Add("授予失败", Severity.Error);
                 }
             }
         }

@@ -18,7 +18,7 @@ namespace BlazorClient.Pages.Catalog
     {
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            builder.OpenComponent<MudBlazor.MudDialog>(0);
+            builder.OpenComponent<MudDialog>(0);
             builder.AddAttribute(1, "DialogContent", (RenderFragment)(content =>
             {
                 content.OpenComponent<MudTextField<string>>(2);

@@ -45,7 +45,7 @@ namespace BlazorClient.Pages.Catalog;
                 update.price = data.price;
                 update.description = data.description;
                 HttpClient client = ClientFactory.CreateClient("frontend2");
-                HttpResponseMessage response = await client.PutAsJsonAsync<UpdateItemDto>($"http://host.docker.internal:5000/items/{data.id}", update);
+                HttpResponseMessage response = await client.PutAsJsonAsync($"http://host.docker.internal:5000/items/{data.id}", update);
                 // An error status is reported and leaves the dialog open.
                 if (!response.IsSuccessStatusCode)
                 {

@@ -26,7 +26,7 @@ namespace BlazorClient.Pages.Catalog;
         /// count.
         /// </summary>
         [Parameter]
-        public int quantity { get; set;} = 0!;
+        public int quantity { get; set;} = 0;
         [Inject]
         private ISnackbar Snackbar { get; set;} = default!;
 

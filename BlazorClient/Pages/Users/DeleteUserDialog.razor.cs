@@ -66,7 +66,7 @@ namespace BlazorClient.Pages.Users
             {
                 var client = ClientFactory.CreateClient("frontend2");
                 //httpclient has a delete async method
-                var result = await client.DeleteAsync($"http://host.docker.internal:5002/users/" + id.ToString());
+                var result = await client.DeleteAsync("http://host.docker.internal:5002/users/" + id);
                 if (!result.IsSuccessStatusCode)
                 {
                     Snackbar.Add("Delete failed", Severity.Error);

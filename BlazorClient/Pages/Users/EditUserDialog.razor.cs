@@ -67,7 +67,7 @@ namespace BlazorClient.Pages.Users
             try
             {
                 var client = ClientFactory.CreateClient("frontend2");
-                var result = await client.PutAsJsonAsync("http://host.docker.internal:5002/users/" + id.ToString(), new { email = Email, gil = Gil });
+                var result = await client.PutAsJsonAsync("http://host.docker.internal:5002/users/" + id, new { email = Email, gil = Gil });
                 if (!result.IsSuccessStatusCode)
                 {
                     Snackbar.Add("Save failed", Severity.Error);

@@ -54,7 +54,7 @@ namespace BlazorClient.Pages.Users
             else
             {
                 builder.OpenComponent<MudTable<ItemDto>>(9);
-                builder.AddAttribute(10, "Items", (IEnumerable<ItemDto>)_items);
+                builder.AddAttribute(10, "Items", _items);
                 builder.AddAttribute(11, "Hover", true);
                 builder.AddAttribute(12, "Striped", true);
                 // Below the Sm breakpoint the table stacks its cells, and each cell shows its

@@ -14,7 +14,7 @@ namespace BlazorClient.Pages.Users
         /// Null means the first fetch has not finished; an empty list means the server returned no
         /// users. The render tree tells the two apart.
         /// </summary>
-        private List<User>? users;  
+        private List<User> users;
 
         [Inject]
         private HttpClient httpClient { get; set; }
@@ -106,7 +106,7 @@ namespace BlazorClient.Pages.Users
         /// <summary>
         /// Href is only set when given; null leaves the button as a plain click target.
         /// </summary>
-        private static void AddButton(RenderTreeBuilder builder, Color color, string icon, string text, EventCallback<MouseEventArgs> onClick, string? href = null)
+        private static void AddButton(RenderTreeBuilder builder, Color color, string icon, string text, EventCallback<MouseEventArgs> onClick, string href = null)
         {
             builder.OpenComponent<MudButton>(0);
             if (href != null)

@@ -354,7 +354,7 @@ namespace AwcHelper.BlazorClient.Pages
         /// Rebuilt after every render so the list holds the latest captured component instances.
         /// This order is the order in which the filters run.
         /// </summary>
-        private async Task PopulateFilterComponents()
+        private void PopulateFilterComponents()
         {
             FilterComponents = new List<IAnimeFilterComponent>();
             FilterComponents.Add(demographics);
